@@ -1,0 +1,4 @@
+namespace TELLENOR
+{
+    public delegate void ApplyPermission(ProjectSettings settings, Permission permission);
+}
