@@ -1,4 +1,3 @@
-using FargoNetAPI;
 using log4net;
 using System;
 using Fargo.PrinterSDK;

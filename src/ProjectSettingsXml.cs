@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Xml.Serialization;
-using Common.Enums;
 
 namespace TELLENOR
 {
