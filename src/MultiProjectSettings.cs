@@ -64,13 +64,14 @@ namespace TELLENOR
             // ProjectSettingsXml object, so child edits are saved by this object's Save.
             base.Load(filePath);
 
+            // The list is rebuilt on each Load, so a Reset leaves no child of the old xml.
+            this.projects.Clear();
+
             foreach (var p in Xml.Projects)
             {
 
                 var project = new ProjectSettings("Production_MultiProject_Child", this, p);
 
-                // The projects list is appended to and never cleared, so each Load adds more
-                // entries.
                 this.projects.Add(project);
             }
         }

@@ -31,8 +31,10 @@ namespace TELLENOR
 
 		public void Save(ProjectSettings settings)
 		{
-			var prop = settings.GetType().GetProperty(userSettingsPropertyName);
-			prop.SetValue(settings, Allow);
+			var field = settings.GetType().GetField(userSettingsPropertyName);
+			var prop = (ProjectProperty<bool>)field.GetValue(settings);
+
+			prop.Set(Allow);
 		}
 
 		public void Init(ProjectSettings settings)

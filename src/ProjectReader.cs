@@ -120,7 +120,7 @@ namespace TELLENOR
         /// </summary>
         private void ReadCDP()
         {
-            ProjectSettings ps = ProjectSettings.Open(filePath, ProjectSettingsTypes.Production);
+            projectSettings = ProjectSettings.Open(filePath, ProjectSettingsTypes.Production);
 
             cards = new List<Card>();
             Card card = new Card(Project.GetCardName(filePath), filePath);

@@ -310,9 +310,7 @@ namespace TELLENOR
         public object GetValueFromSourceRow(object[] row)
         {
 
-            // Reads by Index, not SourceIndex. The row must be laid out in mapping order, and a
-            // shorter row throws IndexOutOfRangeException.
-            return row[this.Index];
+            return row[this.SourceIndex];
         }
     }
 
