@@ -147,7 +147,7 @@ namespace TELLENOR
 
             this.AutoOpenLastProject = new ProjectProperty<bool?>(this, "AutoOpenLastProject", null);
 
-            this.LoginMode = new ProjectProperty<LogonWays?>(this, "LoginMode", LogonWays.Application);
+            this.LoginMode = new ProjectProperty<LogonWays?>(this, "LoginMode", null);
             this.AutoLogin = new ProjectProperty<bool>(this, "AutoLogin", false);
 
             this.ImportDirectory = new ProjectProperty<string>(this, "ImportDirectory", null, null, null, false, true);

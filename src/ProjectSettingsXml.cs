@@ -66,8 +66,8 @@ namespace TELLENOR
 
         public string F6CameraDefaultAction { get; set; }
 
-        public bool AllowTwain { get; set; }
-        public bool AllowWebCam { get; set; }
+        public bool? AllowTwain { get; set; }
+        public bool? AllowWebCam { get; set; }
 
         public string DefaultPrinter { get; set; }
 

@@ -153,6 +153,41 @@ namespace TELLENOR.Tests
         }
 
         [Fact]
+        public void LogonWayIsStoredElseTheRegistrysElseApplication()
+        {
+            var config = GlobalConfiguration.Instance;
+            config.Settings.LoginMode.Set(null);
+            DeleteRegistryKey(SecurityConfiguration.SECURITY_SETTINGS_KEY);
+            Assert.Equal(LogonWays.Application, config.LogonWays);
+            byte[] key = new System.Security.Cryptography.MD5CryptoServiceProvider().ComputeHash(Encoding.Unicode.GetBytes(SecurityConfiguration.DECRYPT_KEY));
+            byte[] smartCard = new TripleDESWrapper(key).Encrypt(Encoding.Unicode.GetBytes(LogonWays.SmartCard.ToString()));
+            RegistrySettingsProvider.SaveKeyValue(SecurityConfiguration.SECURITY_SETTINGS_KEY, SecurityConfiguration.LOGON_WAY_KEY, smartCard, RegistrySettingsProvider.SettingsLevel.MachineOrUser);
+
+            Assert.Equal(LogonWays.SmartCard, config.LogonWays);
+            config.LogonWays = LogonWays.Application;
+            Assert.Equal(LogonWays.Application, config.LogonWays);
+            DeleteRegistryKey(SecurityConfiguration.SECURITY_SETTINGS_KEY);
+        }
+
+        [Fact]
+        public void CameraAndScannerAreAllowedUnlessTheDesignerForbidsThem()
+        {
+            string project = NewProject(".cdp");
+            var production = ProjectSettings.Open(project, ProjectSettingsTypes.Production);
+            Assert.True(production.AllowTwain.Get());
+            Assert.True(production.AllowWebCam.Get());
+            var designer = ProjectSettings.Open(project, ProjectSettingsTypes.Designer);
+            designer.AllowTwain.Set(false);
+            designer.AllowWebCam.Set(false);
+            designer.Save();
+
+            production = ProjectSettings.Open(project, ProjectSettingsTypes.Production);
+
+            Assert.False(production.AllowTwain.Get());
+            Assert.False(production.AllowWebCam.Get());
+        }
+
+        [Fact]
         public void PermissionsAreSavedIntoSettingsAndReadBack()
         {
             string project = NewProject(".cdp");
