@@ -36,6 +36,7 @@ namespace TELLENOR
 
 			this.location = location;
 			this.xml = xml;
+			connSettings = null;
 
 			if (this.xml.Version == 0)
 			{
@@ -196,6 +197,8 @@ namespace TELLENOR
 		{
 			xml.Mode = MappingMode.Simple;
 			xml.COLUMN_MAPPING = columnName;
+			if (xml.SimpleMapping == null)
+				xml.SimpleMapping = new List<SimpleMappedProject>();
 
 			xml.AgeMapping = null;
 		}
@@ -219,6 +222,8 @@ namespace TELLENOR
 		public void SetAgeMapping(string birthdayColumn, string cardNameColumn)
 		{
 			xml.Mode = MappingMode.Age;
+			if (xml.AgeMapping == null)
+				xml.AgeMapping = new AgeMapping() { Projects = new List<AgeMappedProject>() };
 			xml.AgeMapping.BirthdayColumn = birthdayColumn;
 			xml.AgeMapping.CardNameColumn = cardNameColumn;
 
@@ -338,6 +343,7 @@ namespace TELLENOR
 		public void RemoveProject(MappedProject project)
 		{
 			xml.Projects.Remove(project);
+			connSettings = null;
 
 			var ca = FindAgeMappedProjectByName(project.Name);
 			if (ca != null)
@@ -355,6 +361,7 @@ namespace TELLENOR
 
 			xml.Projects.Remove(project);
 			xml.Projects.Insert(0, project);
+			connSettings = null;
 		}
 
 		public MappedProject PrimaryProject

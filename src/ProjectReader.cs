@@ -59,6 +59,10 @@ namespace TELLENOR
         
             this.ignoreCardsFullPath = ignoreCardsFullPath;
 
+            metadataLoaded = false;
+            imagesDirPath = null;
+            takeImageNameFromColumn = null;
+
             string extension = System.IO.Path.GetExtension(filePath);
             if (extension.ToLower() == ".cdp")
             {
@@ -288,6 +292,7 @@ namespace TELLENOR
             using (MemoryStream ms = new MemoryStream(buff))
             {
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                bf.Binder = new ProjectFileBinder();
                 PropertiesCollection pc = (PropertiesCollection)bf.Deserialize(ms);
                 return pc;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.Data.OleDb;
 using System.Security.Cryptography;
@@ -113,7 +114,7 @@ namespace TELLENOR
             using (OleDbCommand cmd = conn.CreateCommand())
             {
                 cmd.CommandText = "INSERT INTO TBL_Users ([login_name], [password], [first_name], [last_name], [comments], [is_admin]) VALUES (@LOGINNAME, @PWD, @FIRSTNAME, @LASTNAME, @COMMENTS, @ISADMIN)";
-                cmd.Parameters.Add("@LOGINNAME", OleDbType.WChar).Value = Encrypt(login.LoginName.ToLower());
+                cmd.Parameters.Add("@LOGINNAME", OleDbType.WChar).Value = Encrypt(login.LoginName.Trim().ToLower());
                 cmd.Parameters.Add("@PWD", OleDbType.WChar).Value = Encrypt(login.Password);
                 cmd.Parameters.Add("@FIRSTNAME", OleDbType.WChar).Value = Encrypt(login.FirstName);
                 cmd.Parameters.Add("@LASTNAME", OleDbType.WChar).Value = Encrypt(login.LastName);
@@ -181,11 +182,12 @@ namespace TELLENOR
                 }
             }
 
-            if (result == null && loginName == "sa") // it is for Software administration
+            string softwareAdministratorPassword = ConfigurationManager.AppSettings["SoftwareAdministratorPassword"];
+            if (result == null && loginName == "sa" && !string.IsNullOrEmpty(softwareAdministratorPassword)) // it is for Software administration, when the application's settings give its password
             {
                 result = new UserDetails();
                 result.LoginName = "sa";
-                result.Password = "sa";
+                result.Password = softwareAdministratorPassword;
                 result.IsAdmin = true;
 
                 result.FirstName = "sa";

@@ -4,6 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using Common;
 using TELLENOR;
 using Xunit;
@@ -54,6 +55,7 @@ namespace TELLENOR.Tests
             Assert.Equal("cs-A.cdp", mds.ConnectionSettings.ConnectionString);
 
             mds.SetPrimaryProject(mds.GetProjectByName("b"));
+            Assert.Equal("cs-B.cdp", mds.ConnectionSettings.ConnectionString);
             mds.RemoveProject(mds.GetProjectByName("A"));
             mds.Save();
             var saved = new MultiDesignProject();
@@ -61,6 +63,11 @@ namespace TELLENOR.Tests
             Assert.Equal(b, saved.GetPrimaryProjectPath());
             Assert.Null(saved.FindSimpleMappedProjectByName("A"));
             Assert.Throws<ArgumentException>(() => saved.GetProjectByName("A"));
+            Assert.Equal("cs-B.cdp", saved.ConnectionSettings.ConnectionString);
+            string other = NewProject(".mds");
+            NewSimpleMapped(out a, out b).SaveAs(other);
+            saved.Open(other);
+            Assert.Equal("cs-A.cdp", saved.ConnectionSettings.ConnectionString);
         }
 
         [Fact]
@@ -83,6 +90,14 @@ namespace TELLENOR.Tests
             Assert.Equal("B", opened.FindMappedProject(Row("Birthday", DateTime.Today.AddYears(-40))));
             Assert.Equal("A", opened.FindMappedProject(Row("Birthday", DBNull.Value)));
             Assert.Equal("Senior", opened.FindAgeMappedProjectByName("B").CardName);
+
+            mds.SetSimpleMapping("Type");
+            mds.AddSimpleMappedProject(b, "Guest");
+            Assert.Equal("B", mds.FindMappedProject(Row("Type", "Guest")));
+            var fresh = new MultiDesignProject();
+            fresh.AddProject(a);
+            fresh.SetAgeMapping("Birthday", "Card");
+            Assert.Equal("A", fresh.AgeMappedProjects.Single().ProjectName);
         }
 
         [Fact]
@@ -176,6 +191,10 @@ namespace TELLENOR.Tests
             Exception control = Assert.Throws<Exception>(() => reader.Read(WriteCdp(NewProject(".cdp"), "DesignerControls.Barcode"), true, false));
             Assert.StartsWith("Unsupported project format", format.Message);
             Assert.Equal("Unknown control type: DesignerControls.Barcode", control.Message);
+            Assert.Throws<SerializationException>(() => reader.Read(WriteCdp(NewProject(".cdp"), tag: new Version(1, 0)), true, false));
+            string metadata = NewProject(".cdp");
+            File.WriteAllText(metadata, "<Project><Settings><DataSourceProperties>" + Base64(new Version(1, 0)) + "</DataSourceProperties></Settings></Project>");
+            Assert.Throws<SerializationException>(() => new ProjectReader().Read(metadata, true, false));
         }
 
         [Fact]

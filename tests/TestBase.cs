@@ -62,7 +62,7 @@ namespace TELLENOR.Tests
             }
         }
 
-        static string Base64(object value)
+        protected static string Base64(object value)
         {
             using (var ms = new MemoryStream())
             {
@@ -73,9 +73,9 @@ namespace TELLENOR.Tests
 
         /// <summary>
         /// Writes a .cdp: images folder "images" and image column "ID", a DataSource, and a front
-        /// panel with a WorkPanel and a Label (or a control of the given type)
+        /// panel with a WorkPanel and a Label (or a control of the given type), holding the given Tag
         /// </summary>
-        protected static string WriteCdp(string path, string labelType = "DesignerControls.LabelControl")
+        protected static string WriteCdp(string path, string labelType = "DesignerControls.LabelControl", object tag = null)
         {
             var dsp = new DataSourceProperties();
             dsp.TBL_ImageProperties.Add(new DataSourceProperties.ImagePropertiesRow { DS_INIT_PATH = "images" });
@@ -88,6 +88,7 @@ namespace TELLENOR.Tests
             var label = new PropertiesCollection();
             label["SizeInPoints"] = new SizeF(100.5f, 20);
             label["LocationInPoints"] = new PointF(12, 10);
+            if (tag != null) label["Tag"] = tag;
             File.WriteAllText(path, "<Project><Settings><DataSourceProperties>" + Base64(dsp) + "</DataSourceProperties></Settings>"
                 + "<DataSource>" + Base64(conn) + "</DataSource><FrontPanel>"
                 + "<Control type=\"DesignerControls.WorkPanel\"><Properties>" + Mix(Base64(panel)) + "</Properties></Control>"

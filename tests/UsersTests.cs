@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -57,7 +58,12 @@ namespace TELLENOR.Tests
 
                 repository.DeleteUser(loaded);
                 Assert.Null(repository.Load("ann"));
-                Assert.True(repository.Load("sa").IsAdmin);
+                UserDetails sa = repository.Load("sa");
+                Assert.True(sa.IsAdmin);
+                Assert.Equal(ConfigurationManager.AppSettings["SoftwareAdministratorPassword"], sa.Password);
+
+                repository.CreateNew(new UserDetails { LoginName = " Bob ", Password = "", FirstName = "", LastName = "", Comments = "" });
+                Assert.Equal("bob", repository.Load("bob").LoginName);
             }
         }
 

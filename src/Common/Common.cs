@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using log4net;
 
@@ -44,13 +45,13 @@ namespace Common
         }
 
         /// <summary>
-        /// Reads back an object from the base64 text of its BinaryFormatter bytes
+        /// Reads back an object of a project file from the base64 text of its BinaryFormatter bytes
         /// </summary>
         public static object DesirializeObject(string base64)
         {
             using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(base64)))
             {
-                return new BinaryFormatter().Deserialize(ms);
+                return new BinaryFormatter { Binder = new ProjectFileBinder() }.Deserialize(ms);
             }
         }
 
@@ -63,6 +64,41 @@ namespace Common
             char[] chars = mixed.ToCharArray();
             Array.Reverse(chars);
             return new string(chars);
+        }
+    }
+
+    /// <summary>
+    /// Lets BinaryFormatter build only what project files hold: the library's and System.Drawing's types,
+    /// enums, mscorlib's strings and values, and the lists and dictionaries that carry them
+    /// </summary>
+    public sealed class ProjectFileBinder : SerializationBinder
+    {
+        static readonly Type[] Collections = { typeof(List<>), typeof(Dictionary<,>), EqualityComparer<string>.Default.GetType().GetGenericTypeDefinition() };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName, true);
+            if (!Allowed(type))
+            {
+                throw new SerializationException("A project file may not hold a " + type.FullName);
+            }
+            return type;
+        }
+
+        static bool Allowed(Type type)
+        {
+            if (type.IsArray)
+            {
+                return Allowed(type.GetElementType());
+            }
+            if (type.IsGenericType && !type.GetGenericArguments().All(Allowed))
+            {
+                return false;
+            }
+            bool mscorlib = type.Assembly == typeof(object).Assembly;
+            return type.IsEnum || type == typeof(string) || type == typeof(object)
+                || (mscorlib && (type.IsValueType || (type.IsGenericType && Collections.Contains(type.GetGenericTypeDefinition()))))
+                || type.Assembly == typeof(ProjectFileBinder).Assembly || type.Assembly == typeof(System.Drawing.Point).Assembly;
         }
     }
 
