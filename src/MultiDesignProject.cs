@@ -414,10 +414,10 @@ namespace TELLENOR
 			}
 			else if (Mode == MappingMode.Age)
 			{
-				var birhdayObj = row[Xml.AgeMapping.BirthdayColumn];
-				if (birhdayObj != System.DBNull.Value)
+				var birthdayObj = row[Xml.AgeMapping.BirthdayColumn];
+				if (birthdayObj != System.DBNull.Value)
 				{
-					var birthday = System.Convert.ToDateTime(birhdayObj);
+					var birthday = System.Convert.ToDateTime(birthdayObj);
 					var mapped = FindProjectByBirthday(birthday);
 					if (mapped != null)
 						prj = mapped.Name;

@@ -228,8 +228,8 @@ namespace TELLENOR
 
                 using (ICryptoTransform cTransform = tdes.CreateDecryptor())
                 {
-                    byte[] toEncryptArray = Convert.FromBase64String(base64str);
-                    byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+                    byte[] toDecryptArray = Convert.FromBase64String(base64str);
+                    byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
 
                     string retStr = System.Text.UTF8Encoding.UTF8.GetString(resultArray);
                     return retStr;
