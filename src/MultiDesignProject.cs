@@ -17,7 +17,7 @@ namespace TELLENOR
 		{
 			xml = new MultiDesignProjectXml();
 			xml.Mode = MappingMode.Simple;
-			xml.Projects = new System.Collections.Generic.List<MappedProject>();
+			xml.Projects = new List<MappedProject>();
 			xml.SimpleMapping = new List<SimpleMappedProject>();
 
 			connSettings = null;
@@ -40,7 +40,7 @@ namespace TELLENOR
 
 			if (this.xml.Version == 0)
 			{
-				xml.Projects = new System.Collections.Generic.List<MappedProject>();
+				xml.Projects = new List<MappedProject>();
 				foreach (var p in xml.SimpleMapping)
 				{
 					xml.Projects.Add(new MappedProject() { Name = p.PROJECT_NAME, FilePath = p.FILE_PATH });
@@ -123,7 +123,7 @@ namespace TELLENOR
 					{
 						BirthdayColumn = "",
 						CardNameColumn = "",
-						Projects = new System.Collections.Generic.List<AgeMappedProject>()
+						Projects = new List<AgeMappedProject>()
 					};
 				}
 
@@ -280,9 +280,7 @@ namespace TELLENOR
 			var birthdayWithFrom = birthday.AddYears(project.From);
 			var birthdayWithTo = birthday.AddYears(project.To + 1).Subtract(System.TimeSpan.FromHours(1));
 			var tm = System.DateTime.Now;
-			bool result = tm >= birthdayWithFrom && tm < birthdayWithTo;
-
-			return result;
+			return tm >= birthdayWithFrom && tm < birthdayWithTo;
 		}
 
 		public bool IsValidDiscriminator(System.Data.DataRow row)
@@ -308,16 +306,12 @@ namespace TELLENOR
 
 		bool IsValidBirthdayValue(System.DateTime birthday)
 		{
-			var p = FindProjectByBirthday(birthday);
-
-			return p != null;
+			return FindProjectByBirthday(birthday) != null;
 		}
 
 		public bool IsValidSimpleValue(string val)
 		{
-			var p = FindProjectBySimpleValue(val);
-
-			return p != null;
+			return FindProjectBySimpleValue(val) != null;
 		}
 
 		public bool UpdateData(AgeMappedProject ageMappedProject, int from, int to, string cardName)
@@ -385,7 +379,7 @@ namespace TELLENOR
 					if (node == null)
 						throw new System.Exception("Cannot load connection settings from project: " + primaryProject.FilePath);
 
-					connSettings = (Common.ProjectConnectionSettings)(Common.Enums.DesirializeObject(node.InnerText.Trim()));
+					connSettings = (Common.ProjectConnectionSettings)Common.Enums.DesirializeObject(node.InnerText.Trim());
 				}
 
 				return connSettings;
@@ -407,7 +401,7 @@ namespace TELLENOR
 				var value = valueObj == null ? null : valueObj.ToString();
 				if (!string.IsNullOrEmpty(value))
 				{
-					var mapped = FindProjectBySimpleValue(valueObj.ToString());
+					var mapped = FindProjectBySimpleValue(value);
 					if (mapped != null)
 						prj = mapped.Name;
 				}

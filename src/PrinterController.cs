@@ -30,10 +30,7 @@ namespace TELLENOR
 
         public bool IsReady()
         {
-           bool result = (this.printerInfo.CurrentActivity() == Fargo.PrinterSDK.CurrentActivity.PrinterIdle);
-         
-
-           return result;
+            return this.printerInfo.CurrentActivity() == Fargo.PrinterSDK.CurrentActivity.PrinterIdle;
         }
 
         public void MoveToStation(object station)

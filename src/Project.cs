@@ -59,11 +59,9 @@ namespace TELLENOR
         /// <returns></returns>
         public Card FindCard(string cardName)
         {
-            Card card = cards.Where((c) =>
+            return cards.Where((c) =>
                 String.Compare(c.Name, cardName, true) == 0
                 ).SingleOrDefault();
-
-            return card;
         }
 
         /// <summary>
@@ -71,8 +69,7 @@ namespace TELLENOR
         /// </summary>
         public bool HasCard(string cardName)
         {
-            Card card = FindCard(cardName);
-            return card != null;
+            return FindCard(cardName) != null;
         }
 
         public string ImagesDirPath
@@ -104,8 +101,7 @@ namespace TELLENOR
                 throw new ArgumentException("GetProjectName.filePath must be non empty");
             }
 
-            string name = Path.GetFileNameWithoutExtension(filePath);
-            return name;
+            return Path.GetFileNameWithoutExtension(filePath);
         }
 
         /// <summary>
@@ -135,9 +131,7 @@ namespace TELLENOR
                 throw new Exception("Cannot retrieve card name when project mode is not MappingMode.Age");
             }
 
-            MappedProject mp = multiDesignProject.FindProjectByBirthday(birthday);
-            string cardName = mp.Name;
-            return cardName;
+            return multiDesignProject.FindProjectByBirthday(birthday).Name;
         }
 
        

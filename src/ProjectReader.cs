@@ -293,8 +293,7 @@ namespace TELLENOR
             {
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                 bf.Binder = new ProjectFileBinder();
-                PropertiesCollection pc = (PropertiesCollection)bf.Deserialize(ms);
-                return pc;
+                return (PropertiesCollection)bf.Deserialize(ms);
             }
         }
 

@@ -249,9 +249,7 @@ namespace TELLENOR
 
                     // A malformed file makes the serializer throw. The exception propagates, and
                     // this.xml keeps its previous object.
-                    var r = ProjectSettingsXml.Serializer.Deserialize(fs);
-
-                    this.xml = (ProjectSettingsXml)r;
+                    this.xml = (ProjectSettingsXml)ProjectSettingsXml.Serializer.Deserialize(fs);
                 }
             }
             else
@@ -299,9 +297,7 @@ namespace TELLENOR
 
             // Array.IndexOf throws ArgumentNullException when ColumnsOrder was never set. Callers
             // need a stored order first. Matching is exact and case-sensitive.
-            var index = Array.IndexOf(this.xml.ColumnsOrder, columnName);
-
-            return index;
+            return Array.IndexOf(this.xml.ColumnsOrder, columnName);
         }
 
         public static string GetProjectName(string projectFilePath)

@@ -43,8 +43,7 @@ namespace TELLENOR
 
             using (StreamReader reader = File.OpenText(xmlFile))
             {
-                ProjectXml pxml = (ProjectXml)Serializer.Deserialize(reader);
-                return pxml;
+                return (ProjectXml)Serializer.Deserialize(reader);
             }
 
         }

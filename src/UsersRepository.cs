@@ -212,8 +212,7 @@ namespace TELLENOR
                     byte[] toEncryptArray = System.Text.UTF8Encoding.UTF8.GetBytes(str);
                     byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
 
-                    string retStr = Convert.ToBase64String(resultArray);
-                    return retStr;
+                    return Convert.ToBase64String(resultArray);
                 }
             }
         }
@@ -231,8 +230,7 @@ namespace TELLENOR
                     byte[] toDecryptArray = Convert.FromBase64String(base64str);
                     byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
 
-                    string retStr = System.Text.UTF8Encoding.UTF8.GetString(resultArray);
-                    return retStr;
+                    return System.Text.UTF8Encoding.UTF8.GetString(resultArray);
                 }
             }
         }
